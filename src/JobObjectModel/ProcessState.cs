@@ -1,0 +1,10 @@
+namespace JobObjectModel
+{
+    public enum VertexInternalState : byte
+    {
+        NotReady,
+        Ready,
+        Scheduled,
+        Completed
+    }
+}
