@@ -172,6 +172,10 @@ namespace JobObjectModel.Tests
             Assert.True(process.HasSelectedStatus());
             Assert.True(Process.GetSelectedStatusFlag(process.StatusFlags, Process.SelectedStatusFlag.Revocation));
             Assert.True(Process.HasSelectedStatus(process.StatusFlags));
+            UInt64 flags = 0;
+            Process.SetSelectedStatusFlag(ref flags, Process.SelectedStatusFlag.Revocation);
+            Assert.Equal((UInt64)Process.SelectedStatusFlag.Revocation, flags);
+            Assert.True(Process.GetSelectedStatusFlag(flags, Process.SelectedStatusFlag.Revocation));
             Assert.Equal(Process.ProcessState.Scheduled, process.State);
             Assert.Equal(ExitStatusCollection.ExitStatusEnum.Killed, process.ExitStatusEnum);
 

@@ -438,7 +438,7 @@ namespace JobObjectModel
             _statusFlags |= (UInt64)flag;
         }
 
-        public static void SetSelectedStatusFlag(UInt64 statusFlags, SelectedStatusFlag flag)
+        public static void SetSelectedStatusFlag(ref UInt64 statusFlags, SelectedStatusFlag flag)
         {
             statusFlags |= (UInt64)flag;
         }
