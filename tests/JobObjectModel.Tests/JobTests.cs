@@ -189,6 +189,10 @@ namespace JobObjectModel.Tests
             var names = new[] { "bn2sch010123456!25943", "bn2sch010123457!25943", "bn2sch010123456!25944", "co4sch000000012", "localhost" };
             var processes = names.Select(name => new Process { Machine = name }).ToList();
             Assert.Equal(names, processes.Select(p => p.Machine));
+
+            processes[0].Machine = "";
+            Assert.Equal("", processes[0].Machine);
+            Assert.Equal("", new Process().Machine);
         }
 
         [Fact]

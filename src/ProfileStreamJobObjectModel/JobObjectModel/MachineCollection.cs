@@ -25,7 +25,8 @@ namespace JobObjectModel
 
         private MachineCollection()
         {
-
+            // Key 0 belongs to processes whose machine is not set, so it reads as an empty name.
+            _patternCollection.Add(new MachineNamePattern(string.Empty, 0, string.Empty));
         }
 
         public bool TryCreatePattern(string machineName, out byte patternKey, out UInt32 machineIndex)
