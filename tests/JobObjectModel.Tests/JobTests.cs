@@ -84,8 +84,11 @@ namespace JobObjectModel.Tests
             Assert.Equal(2, seen.Count);
 
             var other = Guid.NewGuid();
+            processes.ExecuteDeferred(other, seen.Add);
             var created = processes.GetOrCreateProcessByGuid(other);
             Assert.Equal(other, created.Guid);
+            Assert.Same(created, seen.Last());
+            Assert.False(processes.HasDeferredActions);
             Assert.Same(created, processes.GetOrCreateProcessByGuid(other));
             Assert.Same(process, processes.GetOrCreateProcessByGuid(guid));
         }
@@ -136,6 +139,11 @@ namespace JobObjectModel.Tests
                 Assert.Equal(CreationReasonCollection.CreationReasonEnum.Other, process.CreationReasonEnum);
                 Assert.Equal("Created " + text, process.CreationReason);
             }
+
+            first.ExitStatus = "Lost again";
+            second.CreationReason = "Regrouping vertex SV3_Merge[5]";
+            Assert.Equal("Lost again", first.ExitStatus);
+            Assert.Equal("Regrouping vertex SV3_Merge[5]", second.CreationReason);
         }
 
         [Fact]

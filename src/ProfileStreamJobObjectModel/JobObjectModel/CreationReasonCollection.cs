@@ -92,13 +92,16 @@ namespace JobObjectModel
             {
                 return GetSpecificMessage(container);
             }
-            if (creationReasonEnum == CreationReasonEnum.RegroupingVertex && RegroupingVertex.ContainsKey(containerWeakRef))
+            lock (RegroupingVertex)
             {
-                return c_creationReasonMessages[(ushort)creationReasonEnum] + RegroupingVertex[containerWeakRef];
-            }
-            else
-            {
-                return c_creationReasonMessages[(ushort)creationReasonEnum];
+                if (creationReasonEnum == CreationReasonEnum.RegroupingVertex && RegroupingVertex.ContainsKey(containerWeakRef))
+                {
+                    return c_creationReasonMessages[(ushort)creationReasonEnum] + RegroupingVertex[containerWeakRef];
+                }
+                else
+                {
+                    return c_creationReasonMessages[(ushort)creationReasonEnum];
+                }
             }
         }
 
@@ -121,7 +124,10 @@ namespace JobObjectModel
                 if (message.StartsWith(c_creationReasonMessages[(ushort)CreationReasonEnum.RegroupingVertex]))
                 {
                     creationReasonEnum = CreationReasonEnum.RegroupingVertex;
-                    RegroupingVertex.Add(containerWeakRef, message.Substring((message.IndexOf(c_creationReasonMessages[(ushort)CreationReasonEnum.RegroupingVertex])) + c_creationReasonMessages[(ushort)CreationReasonEnum.RegroupingVertex].Length));
+                    lock (RegroupingVertex)
+                    {
+                        RegroupingVertex[containerWeakRef] = message.Substring((message.IndexOf(c_creationReasonMessages[(ushort)CreationReasonEnum.RegroupingVertex])) + c_creationReasonMessages[(ushort)CreationReasonEnum.RegroupingVertex].Length);
+                    }
                     
                 }
                 if( creationReasonEnum == CreationReasonEnum.Other)

@@ -30,7 +30,7 @@ namespace JobObjectModel
             {
                 p = new Process();
                 p.Guid = processGuid;
-                this[processGuid] = p;
+                Add(processGuid, p);
             }
             return p;
         }

@@ -21,6 +21,11 @@ namespace JobObjectModel
 
             lock (_syncObject)
             {
+                // A container keeps one message: drop the one it had before.
+                foreach (var containers in SpecificMessage.Values)
+                {
+                    containers.Remove(containerWeakRef);
+                }
                 if (!SpecificMessage.ContainsKey(message))
                 {
                     SpecificMessage.Add(message, new HashSet<WeakReferenceWithPersistentHashCode>(new WeakReferenceComparer()) { containerWeakRef });
@@ -37,11 +42,14 @@ namespace JobObjectModel
         {
             WeakReferenceWithPersistentHashCode containerWeakRef = new WeakReferenceWithPersistentHashCode(container);
 
-            foreach (var keyValuePair in SpecificMessage)
+            lock (_syncObject)
             {
-                if (keyValuePair.Value.Contains(containerWeakRef))
+                foreach (var keyValuePair in SpecificMessage)
                 {
-                    return keyValuePair.Key;
+                    if (keyValuePair.Value.Contains(containerWeakRef))
+                    {
+                        return keyValuePair.Key;
+                    }
                 }
             }
 
