@@ -85,15 +85,15 @@ namespace JobObjectModel
             }
         }
 
-        public string GetExitStatusMessage(object container, ExitStatusEnum existStatusEnum)
+        public string GetExitStatusMessage(object container, ExitStatusEnum exitStatusEnum)
         {
-            if ((ushort)existStatusEnum >= (ushort)ExitStatusEnum.ExitStatusEnum_Count)
+            if ((ushort)exitStatusEnum >= (ushort)ExitStatusEnum.ExitStatusEnum_Count)
             {
                 return GetSpecificMessage(container);
             }
             else
             {
-                return c_ExitStatusMessages[(ushort)existStatusEnum];
+                return c_ExitStatusMessages[(ushort)exitStatusEnum];
             }
         }
 

@@ -340,14 +340,14 @@ namespace JobObjectModel
             CreationReasonEnum = 16
         }
 
-        private UInt64 GetStatusFlagValue(StatusFlagMasks shutter, StatusFlagShifts shift)
+        private UInt64 GetStatusFlagValue(StatusFlagMasks mask, StatusFlagShifts shift)
         {
-            return (_statusFlags & (ulong)shutter) >> (byte)shift;
+            return (_statusFlags & (ulong)mask) >> (byte)shift;
         }
 
-        private void SetStatusFlagValue(StatusFlagMasks shutter, StatusFlagShifts shift, UInt64 value)
+        private void SetStatusFlagValue(StatusFlagMasks mask, StatusFlagShifts shift, UInt64 value)
         {
-            _statusFlags &= ~(ulong)shutter;
+            _statusFlags &= ~(ulong)mask;
             _statusFlags |= value << (byte)shift;
         }
 
@@ -397,8 +397,8 @@ namespace JobObjectModel
 
         public string Machine
         {
-            get { return MachineCollection.Instance.GetMachineName(_machinePattenKey, _machineIndex); }
-            set { MachineCollection.Instance.TryCreatePattern(value, out _machinePattenKey, out _machineIndex); }
+            get { return MachineCollection.Instance.GetMachineName(_machinePatternKey, _machineIndex); }
+            set { MachineCollection.Instance.TryCreatePattern(value, out _machinePatternKey, out _machineIndex); }
         }
 
         public string YarnContainerId { get; set; }
@@ -418,7 +418,7 @@ namespace JobObjectModel
         public bool IsDowngradedToDontCare { get; set; }
 
         // Two private properties used as pattern-indexed format for machine property.
-        private byte _machinePattenKey;
+        private byte _machinePatternKey;
         private UInt32 _machineIndex;
 
         // Packed process status: enum fields in the low bits, selected status flags in the high bits.
