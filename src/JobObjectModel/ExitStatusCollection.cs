@@ -87,7 +87,7 @@ namespace JobObjectModel
 
         public string GetExitStatusMessage(object container, ExitStatusEnum exitStatusEnum)
         {
-            if ((ushort)exitStatusEnum >= (ushort)ExitStatusEnum.ExitStatusEnum_Count)
+            if (exitStatusEnum >= ExitStatusEnum.ExitStatusEnum_Count)
             {
                 return GetSpecificMessage(container);
             }

@@ -54,7 +54,7 @@ namespace JobObjectModel
 
         public string GetFailureTypeMessage(object container, FailureTypeEnum failureTypeEnum)
         {
-            if ((ushort)failureTypeEnum < (ushort)FailureTypeEnum.FailureTypeEnum_Count)
+            if (failureTypeEnum < FailureTypeEnum.FailureTypeEnum_Count)
             {
                 return c_failureTypeMessages[(ushort)failureTypeEnum];
             }
